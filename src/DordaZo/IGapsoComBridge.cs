@@ -1,5 +1,4 @@
 using System;
-using System.Web;
 using System.Runtime.InteropServices;
 
 namespace Kactus.GapsoBridge
