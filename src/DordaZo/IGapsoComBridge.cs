@@ -78,7 +78,7 @@ namespace Kactus.GapsoBridge
                 Params = "";
             }
             object[] prms;
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
                 prms = (object[])Params;
             }
@@ -260,9 +260,8 @@ namespace Kactus.GapsoBridge
             try
             {
                 g_data_in = p_data_in;
-                object[] arrEntrada = (object[])p_data_in;
                 object[] arrResult;
-                int restemp = com.ProgramLogin(arrEntrada, out arrResult, out p_txtError);
+                int restemp = com.ProgramLogin((object[])p_data_in, out arrResult, out p_txtError);
                 p_data_out = arrResult;
                 return restemp;
             }
@@ -378,8 +377,7 @@ namespace Kactus.GapsoBridge
             try
             {
                 object[] arrResult;
-                object[] arrPrograma = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrResult);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrResult);
                 pDataOUT = arrResult;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -404,9 +402,7 @@ namespace Kactus.GapsoBridge
         {
             try
             {
-                object[] arrEntrada = (object[])pDataIN;
-                int restemp = com.GenerarRMT(arrEntrada);
-                return restemp;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -430,8 +426,7 @@ namespace Kactus.GapsoBridge
         {
             try
             {
-                object[] arrEntrada = (object[])pDataIN;
-                com.AsignaEmpresa(arrEntrada);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -453,12 +448,11 @@ namespace Kactus.GapsoBridge
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] arrEntrada, arrResult;
+            object[] arrResult;
             int respuesta;
             try
             {
-                arrEntrada=(object[])pDataIN;
-                respuesta = com.EjecutarSQL(arrEntrada, out arrResult, out pStError);
+                respuesta = com.EjecutarSQL((object[])pDataIN, out arrResult, out pStError);
                 pDataOUT = arrResult;
                 return respuesta;
             }
@@ -469,16 +463,14 @@ namespace Kactus.GapsoBridge
             catch (System.ServiceModel.CommunicationException)
             {                
                 InicializaServer();
-                arrEntrada = (object[])pDataIN;
-                respuesta = com.EjecutarSQL(arrEntrada, out arrResult, out pStError);
+                respuesta = com.EjecutarSQL((object[])pDataIN, out arrResult, out pStError);
                 pDataOUT = arrResult;
                 return respuesta;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                arrEntrada = (object[])pDataIN;
-                respuesta = com.EjecutarSQL(arrEntrada, out arrResult, out pStError);
+                respuesta = com.EjecutarSQL((object[])pDataIN, out arrResult, out pStError);
                 pDataOUT = arrResult;
                 return respuesta;
             }
@@ -492,9 +484,8 @@ namespace Kactus.GapsoBridge
         {
             try
             {
-                object[] arrEntrada = (object[])pDataIn;
                 object[] arrResult;
-                int restemp = com.PNmCalRango(arrEntrada, out arrResult, out pStError);
+                int restemp = com.PNmCalRango((object[])pDataIn, out arrResult, out pStError);
                 pDataOut = arrResult;
                 return restemp;
             }
