@@ -13,7 +13,7 @@ namespace Kactus.GapsoBridge
         ServiceReference.IGapsoService com;
         string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         object g_data_in, g_data_out;
-        string g_Txterror, g_valueA, g_valueB;
+        string g_Txterror, g_direccion, g_servicio;
 
         public GapsoComBridge()
         {
@@ -21,7 +21,7 @@ namespace Kactus.GapsoBridge
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_direccion, g_servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -30,8 +30,8 @@ namespace Kactus.GapsoBridge
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_direccion = valueA;
+            g_servicio = valueB;
             KactusDiscovery.ServiceWrapper<ServiceReference.IGapsoService> wrap = new KactusDiscovery.ServiceWrapper<ServiceReference.IGapsoService>(valueA, valueB);
             com = wrap.Channel;
         }

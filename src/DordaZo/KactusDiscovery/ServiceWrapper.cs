@@ -6,10 +6,9 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        // valueA: host:port of the Gapso server; valueB: the service's name.
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string direccion, string servicio)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + "/" + valueB);
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + direccion + "/" + servicio);
             KnownTypesBehavior.Apply(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
         }
